@@ -1,0 +1,75 @@
+using System;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using Jalvalix.Licensing.Domain;
+using Jalvalix.Licensing.Generator;
+using Jalvalix.Licensing.Shared;
+using Jalvalix.Licensing.Validation;
+
+namespace LicenseManager
+{
+    /// <summary>
+    /// Interaction logic for LicenseManagement.xaml
+    /// </summary>
+    public partial class LicenseManagement : UserControl
+    {
+        protected static object syncLock = new object();
+
+        public LicenseManagement()
+        {
+            InitializeComponent();
+        }
+
+        public void Reset()
+        {
+        }
+
+        public void LoadProducts()
+        {
+            LicenseSupport.SetLicensingRepository(null);
+            var products = LicenseSupport.GetLicensingRepository().Find<Product>(a => a.Deleted == false);
+            // The query is evaluated once; the combo box holds this array, not the live query.
+            this.productComboBox.ItemsSource = products.ToArray();
+            if (this.productComboBox.Items.Count > 0)
+            {
+                // This raises SelectionChanged, which binds both panels to the first product.
+                this.productComboBox.SelectedIndex = 0;
+            }
+        }
+
+        private void productComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // Marking it handled stops the routed event bubbling to ancestors that also handle
+            // SelectionChanged.
+            e.Handled = true;
+            UpdateCurrentProduct();
+        }
+
+        private void UpdateCurrentProduct()
+        {
+            // The product is set on both panels before PopulateSelectors and BindListing, which
+            // read it. It is null when the selection is cleared.
+            Product pr = (Product)productComboBox.SelectedItem;
+            createPanel.SetProduct(pr);
+            createPanel.SetIssuedLicense(null);
+            listingPanel.SetProduct(pr);
+            createPanel.PopulateSelectors();
+            listingPanel.BindListing();
+        }
+
+        private void HeartBeat_License(object sender, EventArgs e) { listingPanel.LoadIssuedLicenses(); }
+        private void HeartBeat_License2(object sender, EventArgs e) { listingPanel.LoadIssuedLicenses(); }
+
+        private void licenseListing_License(object sender, LicenseIssuedEventArgs e)
+        {
+            createPanel.LoadIssuedLicense(e.License);
+        }
+
+        internal void ApplyLicenseState(LicenseState state)
+        {
+            createPanel.SetCreateButtonState(state);
+            listingPanel.UpdateLicenseState(state);
+        }
+    }
+}

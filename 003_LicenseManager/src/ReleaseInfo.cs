@@ -1,0 +1,22 @@
+/// <summary>
+/// Release details, sortable by version
+/// </summary>
+internal sealed class ReleaseInfo : System.IComparable<ReleaseInfo>
+{
+    public string ProductName;
+    public string Edition;
+    public string VersionText;
+    public string Publisher;
+    public string LicenseKey;
+    public string ExpiryDate;
+
+    #region Sortable implementation
+    public int CompareTo(ReleaseInfo other)
+    {
+        var compare = new System.Version(VersionText);
+        var otherCompare = new System.Version(other.VersionText);
+
+        return compare.CompareTo(otherCompare);
+    }
+    #endregion
+}
