@@ -12,7 +12,7 @@ namespace Jalvalix.Licensing.Shared
         // An example product info: [Product=TestProduct;Company=ExampleCompany;MaxVer=1.1]
         // It does not include the initial [Product=
         private static Regex regularExpression =
-           new Regex(@"^(?<Product>[^;]+);Company=(?<Company>[^;]+);MaxVer=(?<MaxVer>(\d+\.\d+)|(.+))$");
+           new Regex(@"^(?<Product>[^;]+);Company=(?<Company>[^;]*);MaxVer=(?<MaxVer>(\d+\.\d+)|(.+))$");
 
         /// <summary>
         /// Fields are stored with ";" removed because ToString joins them with ";" and the Parse
@@ -77,11 +77,11 @@ namespace Jalvalix.Licensing.Shared
         /// <returns></returns>
         public override string ToString()
         {
-            // Output looks like "TestProduct;ExampleCompany;1.1". A null LicenseName drops the
-            // middle field and its ";". When ProductName is set, MaxVersion must be non-null, or
-            // the MaxVersion.ToString call throws.
+            // Output looks like "TestProduct;Company=ExampleCompany;MaxVer=1.1", the form Parse
+            // reads. A null LicenseName leaves the Company field empty. When ProductName is set,
+            // MaxVersion must be non-null, or the MaxVersion.ToString call throws.
             if (ProductName != null)
-                return ProductName + ";" + ((LicenseName == null) ? null : LicenseName + ";") + MaxVersion.ToString();
+                return ProductName + ";Company=" + LicenseName + ";MaxVer=" + MaxVersion.ToString();
             else return string.Empty;
         }
 
@@ -106,7 +106,7 @@ namespace Jalvalix.Licensing.Shared
             MatchCollection matches = regularExpression.Matches(s);
             if (matches.Count == 1)
             {
-                if (matches[0].Groups.Count == 4)
+                if (matches[0].Groups.Count == 6)
                 {
                     lpd.ProductName = matches[0].Groups["Product"].Value;
                     // The Company group of the parsed text is what gets stored as LicenseName.
@@ -135,7 +135,7 @@ namespace Jalvalix.Licensing.Shared
                 MatchCollection matches = regularExpression.Matches(product);
                 if (matches.Count == 1)
                 {
-                    if (matches[0].Groups.Count == 4)
+                    if (matches[0].Groups.Count == 6)
                     {
                         // The MaxVer group also accepts any text through its (.+) branch. Whether
                         // the text is really a version is therefore decided only by

@@ -63,10 +63,10 @@ namespace Jalvalix.Licensing.Shared
             MatchCollection matches = regex.Matches(value);
             string sMajor = matches[0].Groups["MajorVersion"].Value;
             string sMinor = matches[0].Groups["MinorVersion"].Value;
-            // "x" becomes null, meaning any value for that part. Digit text is read as an unsigned
-            // number and then stored as int.
-            vn.MajorVersion = (sMajor != "x") ? (int)uint.Parse(sMajor) : (int?)null;
-            vn.MinorVersion = (sMinor != "x") ? (int)uint.Parse(sMinor) : (int?)null;
+            // "x" or "*" becomes null, meaning any value for that part. Digit text is read as an
+            // unsigned number and then stored as int.
+            vn.MajorVersion = (sMajor != "x" && sMajor != "*") ? (int)uint.Parse(sMajor) : (int?)null;
+            vn.MinorVersion = (sMinor != "x" && sMinor != "*") ? (int)uint.Parse(sMinor) : (int?)null;
             return vn;
         }
 
@@ -90,8 +90,9 @@ namespace Jalvalix.Licensing.Shared
             }
             else
             {
-                // Besides the pattern, the full text must also pass VersionNumber.CanParse.
-                return VersionNumber.CanParse(value);
+                // Besides the pattern, each number must fit an int: VersionNumber.CanParse checks
+                // that on three parts, with any "x" or "*" part read as 0.
+                return VersionNumber.CanParse(Regex.Replace(value, @"x|\*", "0") + ".0");
             }
         }
 
