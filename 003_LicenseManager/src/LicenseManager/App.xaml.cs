@@ -13,6 +13,8 @@ namespace LicenseManager
             base.OnStartup(e);
 
             AppLogger.Create();
+            // Productlist's items use the ProductTemplate, whose buttons ListBoxStyles handles.
+            Resources.MergedDictionaries.Add(new ResourceDictionaries.ListBoxStyles());
 
             // Check our license
             var validator = LicenseSupport.CreateLicenseValidator();
@@ -67,11 +69,11 @@ namespace LicenseManager
             // Open the screen for the licensed edition
             if (validator.IsEdition("Database Edition"))
             {
-                Current.StartupUri = new Uri("DatabaseEditionLicenseManagement.xaml", UriKind.Relative);
+                Current.StartupUri = new Uri("MainScreen.xaml", UriKind.Relative);
             }
             else
             {
-                Current.StartupUri = new Uri("DefaultEditionLicenseManagement.xaml", UriKind.Relative);
+                Current.StartupUri = new Uri("MainWindow.xaml", UriKind.Relative);
             }
         }
     }

@@ -63,7 +63,9 @@ namespace LicenseManager
                 + (_product.StrongAlgorithm ? 
                     this._product.StrongPublicKey : this._product.WeakPublicKey) +
                 "\";\r\n" +
-                "    bool useStrongCheck = " + _product.Name + ";\r\n"
+                "    string productName = \""
+                + _product.Name + "\";\r\n"
+                + "    bool useStrongCheck = " + (_product.StrongAlgorithm ? "true" : "false") + ";\r\n"
                 + "    LicenseValidator validator = new LicenseValidator("
                 + "productName, publicKey, applicationSecret, useStrongCheck);\r\n"
                 + "}";

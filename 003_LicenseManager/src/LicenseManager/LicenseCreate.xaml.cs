@@ -19,6 +19,11 @@ namespace LicenseManager
         private Product _product;
         private IssuedLicense _issuedLicense;
 
+        public LicenseCreate()
+        {
+            InitializeComponent();
+        }
+
         public Product GetProduct()
         {
             return this._product;
@@ -114,7 +119,7 @@ namespace LicenseManager
                 }
                 if (!(EditionComboBox.SelectedItem is LicensableEdition))
                 {
-                    messageToShow += "\nPlease Select a Product edition in the Version Drop Down Box";
+                    messageToShow += "\nPlease Select a Product edition in the Edition Drop Down Box";
                 }
 
                 // Both selections are tested before showing the message, so it lists every missing
@@ -183,7 +188,7 @@ namespace LicenseManager
                                                                           this.GetProduct().ApplicationSecret),
                                                              productInformation,
                                                              new Guid(this.GetIssuedLicense().Serial),
-                                                             username: user,
+                                                             licensedto: user,
                                                              validUntil: this.GetIssuedLicense().ValidUntil);
 
                 this.GetIssuedLicense().LicenseString = container.ToString();
@@ -284,11 +289,11 @@ namespace LicenseManager
         {
             if (state == LicenseState.Valid)
             {
-                CreateButton.IsEnabled = false;
+                CreateButton.IsEnabled = true;
             }
             else
             {
-                CreateButton.IsEnabled = true;
+                CreateButton.IsEnabled = false;
             }
         }
 

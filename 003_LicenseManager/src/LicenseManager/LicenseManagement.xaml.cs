@@ -19,6 +19,8 @@ namespace LicenseManager
         public LicenseManagement()
         {
             InitializeComponent();
+            listingPanel.AddLicenseChanged(licenseListing_License);
+            createPanel.AddLicenseChangedHandler(HeartBeat_License);
         }
 
         public void Reset()

@@ -118,16 +118,16 @@ namespace LicenseManager
             }
 
             LicensedUser licensedTo = null;
-            // A licensed user is built only when either name box has text. The surname box text is
-            // passed as the first argument of Create, and any exception from Create is reported as
-            // an invalid user.
+            // A licensed user is built only when either name box has text: the given name box gives
+            // the name and the surname box the e-mail address. Any exception from Create is
+            // reported as an invalid user.
             if (!string.IsNullOrWhiteSpace(UserGivenNameBox.Text) || !string.IsNullOrWhiteSpace(UserSurnameBox.Text))
             {
                 try
                 {
                     string email = string.IsNullOrWhiteSpace(UserSurnameBox.Text) ? null : UserSurnameBox.Text.Trim();
                     string name = string.IsNullOrWhiteSpace(UserGivenNameBox.Text) ? null : UserGivenNameBox.Text.Trim();
-                    licensedTo = LicensedUser.Create(email, name, null);
+                    licensedTo = LicensedUser.Create(name, email, null);
                 }
                 catch
                 {

@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using Jalvalix.Licensing.Domain;
 using Jalvalix.Licensing.Generator;
 using Jalvalix.Licensing.Shared;
+using Jalvalix.Licensing.Validation;
 
 namespace LicenseManager
 {
@@ -18,6 +19,19 @@ namespace LicenseManager
         public ObservableCollection<LicensableVersion> Versions;
         public ObservableCollection<LicensableEdition> Editions;
         internal Product EditedProduct;
+
+        /// <summary>
+        /// Opens the window on a new product, which is added to the repository when saved.
+        /// </summary>
+        public NewProductWindow()
+        {
+            InitializeComponent();
+            Editions = new ObservableCollection<LicensableEdition>();
+            Versions = new ObservableCollection<LicensableVersion>();
+            EditionsListBox.ItemsSource = Editions;
+            VersionsListBox.ItemsSource = Versions;
+            EditedProduct = new Product { CreationDate = DateTime.Now, ModifiedDate = DateTime.Now };
+        }
 
         /// <summary>
         /// Opens an existing product for editing. Its editions and versions are copied into the
@@ -35,6 +49,7 @@ namespace LicenseManager
         private void LoadData()
         {
             NameTextBox.Text = EditedProduct.Name;
+            StrongKeyCheckBox.IsChecked = EditedProduct.StrongAlgorithm;
         }
 
         /// <summary>
@@ -145,9 +160,10 @@ namespace LicenseManager
                 }
                 catch (PlatformNotSupportedException)
                 {
-                    // The save continues with only the weak pair. The strong keys stay blank and
-                    // are tried again on the next save.
+                    // The save continues with only the weak pair, which the product then uses.
+                    // The strong keys stay blank and are tried again on the next save.
                     StrongKeyCheckBox.IsChecked = false;
+                    EditedProduct.StrongAlgorithm = false;
                     MessageBox.Show("Strong Algorithms can't be used on your current operating system.");
                 }
             }

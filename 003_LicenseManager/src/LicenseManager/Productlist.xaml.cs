@@ -18,6 +18,11 @@ namespace LicenseManager
         private ObservableCollection<Product> _observableCollection;
         private CollectionViewSource _cvs;
 
+        public Productlist()
+        {
+            InitializeComponent();
+        }
+
         /// <summary>
         /// The add button stays disabled while the license state holds its default value.
         /// </summary>

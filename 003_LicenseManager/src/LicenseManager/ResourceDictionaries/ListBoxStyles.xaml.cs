@@ -12,6 +12,11 @@ namespace LicenseManager.ResourceDictionaries
     /// </summary>
     internal partial class ListBoxStyles : ResourceDictionary
     {
+        public ListBoxStyles()
+        {
+            InitializeComponent();
+        }
+
         /// <summary>
         /// ProductTemplate binds each button's CommandParameter to its product, so the cast holds
         /// for buttons from that template. Handled stops the click from bubbling further.
