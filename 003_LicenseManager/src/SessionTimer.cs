@@ -68,23 +68,24 @@ internal sealed class SessionTimer
                 Publisher = manifest.GetReleaseNotesUrl()
             };
             ReleaseInfo installed = new ReleaseInfo { VersionText = LicenseSupport.GetAssemblyVersion().ToString() };
-            if (release.CompareTo(installed) <= 0 || release.VersionText == state.GetPendingVersion())
+            bool skipped = release.VersionText == state.GetPendingVersion();
+            if (release.CompareTo(installed) <= 0 || skipped)
             {
-                Report("No update to install: the latest version is " + release.VersionText + ", this is " + installed.VersionText + ".", silent);
+                Report("No update to install: the latest version is " + release.VersionText + (skipped ? ", which was skipped" : string.Empty)
+                    + "; this is " + installed.VersionText + ".", null, silent);
                 return;
             }
             _uiContext.Post(ui => Prompt(state, release, autoUpdate), null);
         }
         catch (Exception ex)
         {
-            AppLogger.Debug("The update check found no manifest at '" + _manifestLocation + "'.", ex);
-            Report("The update check failed.", silent);
+            Report("The update check failed on the manifest at '" + _manifestLocation + "'.", ex, silent);
         }
     }
 
-    private void Report(string message, bool silent)
+    private void Report(string message, Exception exception, bool silent)
     {
-        AddMessage(message);
+        AppLogger.Debug(message, exception);
         if (!silent && !_stopped) _uiContext.Post(ui => MessageBox.Show(message, _productName), null);
     }
 
