@@ -95,7 +95,6 @@ namespace Jalvalix.Licensing.Validation
                         license.ValidUntil = DateTime.ParseExact(value, "yyyy-MM-dd", CultureInfo.InvariantCulture);
                         break;
                     case "LicenseCode":
-                        Convert.FromBase64String(value);
                         license.LicenseCode = value;
                         break;
                 }

@@ -78,9 +78,11 @@ namespace Jalvalix.Licensing.Validation
 
             LicenseContainer license;
             string signedText;
+            byte[] signature;
             try
             {
                 license = LicenseContainer.Parse(text, out signedText);
+                signature = Convert.FromBase64String(license.LicenseCode);
             }
             catch (Exception ex) when (ex is FormatException || ex is ArgumentException)
             {
@@ -88,7 +90,7 @@ namespace Jalvalix.Licensing.Validation
                 return result;
             }
 
-            if (!VerifySignature(LicenseContainer.GetSignedData(signedText, _applicationSecret), Convert.FromBase64String(license.LicenseCode))
+            if (!VerifySignature(LicenseContainer.GetSignedData(signedText, _applicationSecret), signature)
                 || license.Product.ProductName != _productName || !IsVersionLicensed(license.Product.MaxVersion))
             {
                 result.Issues.Add(LicenseIssue.Invalid);
