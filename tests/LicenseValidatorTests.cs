@@ -63,6 +63,7 @@ namespace Jalvalix.Licensing.Tests
             {
                 licence.Replace("Ann;", "Anne;"),
                 licence.Replace("[Serial", "[Serial=x]\r\n[Serial"),
+                licence.Replace("[LicenseCode=", "[LicenseCode=!"),
                 "not a licence"
             };
             foreach (string text in refused)
