@@ -172,9 +172,9 @@ namespace Jalvalix.Licensing.Shared
         /// <returns></returns>
         public override int GetHashCode()
         {
-            // The hash is built from the flag text plus the ToString text, so it depends on all of
-            // ProductName, LicenseName and MaxVersion.
-            return (UseStrongAlgorithm.ToString(CultureInfo.InvariantCulture) + ToString()).GetHashCode();
+            // The hash is built from the ToString text, so it depends on ProductName, LicenseName
+            // and MaxVersion, and, like Equals, not on UseStrongAlgorithm.
+            return ToString().GetHashCode();
         }
 
         /// <summary>
