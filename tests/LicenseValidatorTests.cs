@@ -159,5 +159,15 @@ namespace Jalvalix.Licensing.Tests
             Assert.Throws<LicenseException>(() => LicenseGenerator.CreateLicense(null, holder, Secret, product, Guid.NewGuid()));
             Assert.Throws<LicenseException>(() => LicenseGenerator.CreateLicense(Licence(), holder, Secret, product, Guid.NewGuid()));
         }
+
+        [Fact]
+        public void ProgramMakesWeakKeysTooLongToFactor()
+        {
+            using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider())
+            {
+                rsa.ImportCspBlob(KeyBlobs.CreateKeyBlob(false));
+                Assert.True(rsa.KeySize >= 2048);
+            }
+        }
     }
 }

@@ -60,6 +60,13 @@ internal sealed class DownloadForm : Form
     private void WebClientOnDownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
     {
         pbProgress.Visible = false;
+        if (e.Error != null || e.Cancelled)
+        {
+            m_StatusMessenger.AddMessage("Setup download failed: " + (e.Error != null ? e.Error.Message : "cancelled"));
+            MessageBox.Show(@"Unable to download setup from '" + m_StubModel.LicenseKey + @"'.", @"Licensing Stub", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            Close();
+            return;
+        }
         btnRunSetup.Visible = true;
         m_StatusMessenger.AddMessage("Setup downloaded to: " + m_SetupExecutable);
 

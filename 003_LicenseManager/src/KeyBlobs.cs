@@ -19,7 +19,7 @@ internal static class KeyBlobs
                 return key.Export(CngKeyBlobFormat.EccPrivateBlob);
             }
         }
-        using (RSACryptoServiceProvider serviceProvider = new RSACryptoServiceProvider(512))
+        using (RSACryptoServiceProvider serviceProvider = new RSACryptoServiceProvider(2048))
         {
             return serviceProvider.ExportCspBlob(true);
         }

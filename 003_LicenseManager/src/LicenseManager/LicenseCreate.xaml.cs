@@ -146,10 +146,14 @@ namespace LicenseManager
                 }
                 
                 // IsChecked is a nullable bool. Only true copies the calendar date, which may
-                // itself be null.
+                // itself be null. Otherwise the licence does not expire.
                 if (this.ExpiryCheckBox.IsChecked != null && this.ExpiryCheckBox.IsChecked.Value)
                 {
                     this.GetIssuedLicense().ValidUntil = this.ExpiryCalendar.SelectedDate;
+                }
+                else
+                {
+                    this.GetIssuedLicense().ValidUntil = null;
                 }
 
                 // An existing serial is kept, so a loaded licence is re-signed under the same

@@ -57,9 +57,10 @@ namespace LicenseManager
             if (GetProduct() != null)
             {
                 // The filter reruns only on Refresh, so a saved Deleted flag stays visible until
-                // this fires. The lambda reads src when Saved is raised, so it refreshes the most
-                // recently bound view.
-                LicenseSupport.GetLicensingRepository().Saved += (a, b) => src.View.Refresh();
+                // this fires. The handler reads src when Saved is raised, so it refreshes the most
+                // recently bound view, and it is attached once however often this runs.
+                LicenseSupport.GetLicensingRepository().Saved -= Repository_Saved;
+                LicenseSupport.GetLicensingRepository().Saved += Repository_Saved;
                 // This copies the product's licences, so licences issued later appear only through
                 // LoadIssuedLicenses.
                 _items = new ObservableCollection<IssuedLicense>(GetProduct().IssuedLicenses);
@@ -74,6 +75,11 @@ namespace LicenseManager
                 // stay hidden.
                 licenseGrid.ItemsSource = src.View;
             }
+        }
+
+        private void Repository_Saved(object sender, EventArgs e)
+        {
+            src.View.Refresh();
         }
 
         private void src_Filter(object sender, FilterEventArgs e)

@@ -350,10 +350,21 @@ namespace LicenseManager
                 Stream stream = dlg.OpenFile();
                 TextReader reader = new StreamReader(stream);
 
-                // A file shorter than five lines leaves the remaining reads null. The name and
-                // version lists check for that.
-                LicensedProductInformation info = LicensedProductInformation.Parse(reader.ReadLine());
-                _suite = Convert.FromBase64String(reader.ReadLine());
+                // A product line or suite line that is missing or cannot be read is reported, and
+                // nothing is loaded. A file shorter than five lines otherwise leaves the remaining
+                // reads null. The name and version lists check for that.
+                LicensedProductInformation info;
+                try
+                {
+                    info = LicensedProductInformation.Parse(reader.ReadLine());
+                    _suite = Convert.FromBase64String(reader.ReadLine());
+                }
+                catch (Exception)
+                {
+                    reader.Close();
+                    MessageBox.Show("The key file cannot be read.");
+                    return;
+                }
                 _privateKey = reader.ReadLine();
                 string friendlyNames = reader.ReadLine();
                 LicenseNameBox.Items.Clear();

@@ -12,7 +12,7 @@ namespace LicenseManager.Utilities
     {
         public static readonly DependencyProperty OffsetProperty =
             DependencyProperty.RegisterAttached(
-                "EventLogMessageDetials",
+                "Offset",
                 typeof (double),
                 typeof (SetHorizontalOffset),
                 new UIPropertyMetadata(
