@@ -53,7 +53,7 @@ namespace Jalvalix.Licensing.Tests
             }
             try
             {
-                Assert.True(LicenseVerifier.HasLicenseResource(keyName));
+                Assert.True(LicenseVerifier.HasKey(keyName));
                 var verifier = new LicenseVerifier(keyName);
                 Assert.True(verifier.VerifySignature(signature, setup));
 
@@ -64,7 +64,7 @@ namespace Jalvalix.Licensing.Tests
             {
                 File.Delete(keyName);
             }
-            Assert.False(LicenseVerifier.HasLicenseResource(keyName));
+            Assert.False(LicenseVerifier.HasKey(keyName));
         }
     }
 }

@@ -10,7 +10,7 @@ using System.Windows.Forms;
 internal sealed class DownloadForm : Form
 {
     private string m_SetupExecutable;
-    private readonly ReleaseInfo m_StubModel;
+    private readonly ReleaseInfo m_Release;
     private readonly string m_ApplicationName;
     private readonly SessionTimer m_StatusMessenger;
     private readonly bool m_AutoUpdate;
@@ -21,7 +21,7 @@ internal sealed class DownloadForm : Form
     private Button btnRunSetup;
     private Label lblMainInstallWarning;
 
-    public DownloadForm(SessionTimer statusMessenger, ReleaseInfo stubModel, string applicationName, Image image, Icon icon, bool autoUpdate)
+    public DownloadForm(SessionTimer statusMessenger, ReleaseInfo release, string applicationName, Image image, Icon icon, bool autoUpdate)
     {
         InitializeComponent();
 
@@ -31,29 +31,28 @@ internal sealed class DownloadForm : Form
             Icon = icon;
 
         m_StatusMessenger = statusMessenger;
-        m_StubModel = stubModel;
+        m_Release = release;
         m_ApplicationName = applicationName;
         m_AutoUpdate = autoUpdate;
 
         btnRunSetup.Visible = false;
-        lblInstructions.Text = lblInstructions.Text.Replace(@"{APPLICATION}", stubModel.ProductName + @" - " + stubModel.VersionText);
+        lblInstructions.Text = lblInstructions.Text.Replace(@"{APPLICATION}", release.ProductName + @" - " + release.VersionText);
 
         pbProgress.Maximum = 100;
         pbProgress.Minimum = 0;
         pbProgress.Step = 1;
 
-        Size size = this.Size;
-        Size = new Size(size.Width, 107);
+        Size = new Size(Size.Width, 107);
         lblMainInstallWarning.Visible = false;
 
 
-        string[] splitUrl = stubModel.LicenseKey.Split('/');
+        string[] splitUrl = release.DownloadUrl.Split('/');
         string setupExecutableFileName = splitUrl[splitUrl.Length - 1];
         m_SetupExecutable = Environment.ExpandEnvironmentVariables(@"%temp%\" + setupExecutableFileName);
         WebClient wc = new WebClient();
         wc.DownloadProgressChanged += (sender, e) => { pbProgress.Value = e.ProgressPercentage; };
         wc.DownloadFileCompleted += WebClientOnDownloadFileCompleted;
-        Uri uri = new Uri(stubModel.LicenseKey);
+        Uri uri = new Uri(release.DownloadUrl);
         wc.DownloadFileAsync(uri, m_SetupExecutable);
     }
 
@@ -63,7 +62,7 @@ internal sealed class DownloadForm : Form
         if (e.Error != null || e.Cancelled)
         {
             m_StatusMessenger.AddMessage("Setup download failed: " + (e.Error != null ? e.Error.Message : "cancelled"));
-            MessageBox.Show(@"Unable to download setup from '" + m_StubModel.LicenseKey + @"'.", @"Licensing Stub", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            MessageBox.Show(@"Unable to download setup from '" + m_Release.DownloadUrl + @"'.", @"Licensing Stub", MessageBoxButtons.OK, MessageBoxIcon.Error);
             Close();
             return;
         }
@@ -71,7 +70,7 @@ internal sealed class DownloadForm : Form
         m_StatusMessenger.AddMessage("Setup downloaded to: " + m_SetupExecutable);
 
         bool setupVerified = false;
-        if (m_StubModel.ExpiryDate == null || m_StubModel.ExpiryDate.Length == 0)
+        if (m_Release.Signature == null || m_Release.Signature.Length == 0)
         {
             m_StatusMessenger.AddMessage("License setup stub does not contain file hash.");
         }
@@ -90,10 +89,10 @@ internal sealed class DownloadForm : Form
                 Assembly entryAssembly = Assembly.GetEntryAssembly();
                 if (entryAssembly != null)
                 {
-                    if (LicenseVerifier.HasLicenseResource(entryAssembly.GetName().Name + ".Public.xml"))
+                    if (LicenseVerifier.HasKey(entryAssembly.GetName().Name + ".Public.xml"))
                     {
-                        LicenseVerifier verifyAssembly = new LicenseVerifier(entryAssembly.GetName().Name + ".Public.xml");
-                        validFile = verifyAssembly.VerifySignature(m_StubModel.ExpiryDate, m_SetupExecutable);
+                        LicenseVerifier verifier = new LicenseVerifier(entryAssembly.GetName().Name + ".Public.xml");
+                        validFile = verifier.VerifySignature(m_Release.Signature, m_SetupExecutable);
                     }
                 }
             }
@@ -118,21 +117,21 @@ internal sealed class DownloadForm : Form
 
     private void btnRunSetup_Click(object sender, EventArgs e)
     {
-        string cl = Environment.CommandLine;
-        string wd = Environment.CurrentDirectory;
+        string commandLine = Environment.CommandLine;
+        string workingDirectory = Environment.CurrentDirectory;
 
         string setupScript = Environment.ExpandEnvironmentVariables(@"%temp%\" + Guid.NewGuid() + @".bat");
 
-        string scrCommand;
+        string setupCommand;
         string quotedSetupExecutable = @"""" + m_SetupExecutable.Replace(@"%", @"%%") + @"""";
 
         if (Path.GetExtension(m_SetupExecutable).ToLower().Equals(@".exe"))
         {
-            scrCommand = quotedSetupExecutable;
+            setupCommand = quotedSetupExecutable;
         }
         else if (Path.GetExtension(m_SetupExecutable).ToLower().Equals(@".msi"))
         {
-            scrCommand = @"start /wait msiexec /i " + quotedSetupExecutable + @" /qn";
+            setupCommand = @"start /wait msiexec /i " + quotedSetupExecutable + @" /qn";
         }
         else
         {
@@ -143,10 +142,10 @@ internal sealed class DownloadForm : Form
 
         m_StatusMessenger.AddMessage(@"Setup Script: " + Path.GetFullPath(setupScript));
         StreamWriter scriptFile = new StreamWriter(setupScript);
-        scriptFile.WriteLine(scrCommand);
-        scriptFile.WriteLine(@"cd """ + wd);
+        scriptFile.WriteLine(setupCommand);
+        scriptFile.WriteLine(@"cd """ + workingDirectory);
 
-        scriptFile.WriteLine(cl);
+        scriptFile.WriteLine(commandLine);
 
         scriptFile.Close();
 

@@ -26,7 +26,7 @@ internal sealed class LicenseVerifier
         }
     }
 
-    public static bool HasLicenseResource(string keyName)
+    public static bool HasKey(string keyName)
     {
         var stream = FindResourceStream(keyName);
         if (stream == null)

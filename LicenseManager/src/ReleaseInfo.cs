@@ -6,9 +6,9 @@ internal sealed class ReleaseInfo : System.IComparable<ReleaseInfo>
     public string ProductName;
     public string Edition;
     public string VersionText;
-    public string Publisher;
-    public string LicenseKey;
-    public string ExpiryDate;
+    public string ReleaseNotesUrl;
+    public string DownloadUrl;
+    public string Signature;
 
     #region Sortable implementation
     public int CompareTo(ReleaseInfo other)

@@ -63,9 +63,9 @@ internal sealed class SessionTimer
             {
                 ProductName = manifest.GetProductName(),
                 VersionText = state.GetLatestVersion(),
-                LicenseKey = state.GetDownloadUrl(),
-                ExpiryDate = manifest.GetSignature(),
-                Publisher = manifest.GetReleaseNotesUrl()
+                DownloadUrl = state.GetDownloadUrl(),
+                Signature = manifest.GetSignature(),
+                ReleaseNotesUrl = manifest.GetReleaseNotesUrl()
             };
             ReleaseInfo installed = new ReleaseInfo { VersionText = LicenseSupport.GetAssemblyVersion().ToString() };
             bool skipped = release.VersionText == state.GetPendingVersion();

@@ -7,40 +7,40 @@ internal sealed class UpdateConfirmDialog : Form
 {
     private IContainer components;
     private PictureBox pbBanner;
-    private Label labelMessageLabel;
-    private Label labelApplicationNameAndVersion;
-    private Label lblActivationFailedContact;
-    private Button btnQuit;
-    private Button btnCheckAccess;
-    private Button btnIgnoreAccess;
+    private Label lblMessage;
+    private Label lblApplicationNameAndVersion;
+    private Label lblReleaseNotes;
+    private Button btnSkip;
+    private Button btnLater;
+    private Button btnDownload;
     private Panel pnlBrowser;
-    private WebBrowser wbBusyScreen;
-    private ReleaseInfo m_StubModel;
+    private WebBrowser wbReleaseNotes;
+    private ReleaseInfo m_Release;
 
-    public UpdateConfirmDialog(ReleaseInfo stubModel, Image image, Icon icon)
+    public UpdateConfirmDialog(ReleaseInfo release, Image image, Icon icon)
     {
         InitializeComponent();
 
         try
         {
-            wbBusyScreen.AllowWebBrowserDrop = false;
-            wbBusyScreen.AllowNavigation = false;
+            wbReleaseNotes.AllowWebBrowserDrop = false;
+            wbReleaseNotes.AllowNavigation = false;
         }
         catch (Exception)
         {
         }
 
-        m_StubModel = stubModel;
+        m_Release = release;
 
-        labelMessageLabel.Text = labelMessageLabel.Text.Replace(@"{APPLICATION}", stubModel.ProductName);
-        labelApplicationNameAndVersion.Text = labelApplicationNameAndVersion.Text.Replace(@"{APPLICATION}", stubModel.ProductName + @" - " + stubModel.VersionText);
-        labelApplicationNameAndVersion.Text = labelApplicationNameAndVersion.Text.Replace(@"{ExpiryDate}", stubModel.Edition);
+        lblMessage.Text = lblMessage.Text.Replace(@"{APPLICATION}", release.ProductName);
+        lblApplicationNameAndVersion.Text = lblApplicationNameAndVersion.Text.Replace(@"{APPLICATION}", release.ProductName + @" - " + release.VersionText);
+        lblApplicationNameAndVersion.Text = lblApplicationNameAndVersion.Text.Replace(@"{ExpiryDate}", release.Edition);
 
-        if (stubModel.Publisher != null)
+        if (release.ReleaseNotesUrl != null)
         {
-            if (stubModel.Publisher.Length > 0)
+            if (release.ReleaseNotesUrl.Length > 0)
             {
-                wbBusyScreen.Navigate(stubModel.Publisher);
+                wbReleaseNotes.Navigate(release.ReleaseNotesUrl);
             }
             else
             {
@@ -61,11 +61,11 @@ internal sealed class UpdateConfirmDialog : Form
 
     public void CollapseBrowser()
     {
-        if (lblActivationFailedContact.Parent == null) return;
+        if (lblReleaseNotes.Parent == null) return;
         Size oldSize = Size;
-        Size size = new Size(oldSize.Width, oldSize.Height - lblActivationFailedContact.Height - pnlBrowser.Height);
-        lblActivationFailedContact.Parent.Controls.Remove(lblActivationFailedContact);
-        wbBusyScreen.Parent.Controls.Remove(wbBusyScreen);
+        Size size = new Size(oldSize.Width, oldSize.Height - lblReleaseNotes.Height - pnlBrowser.Height);
+        lblReleaseNotes.Parent.Controls.Remove(lblReleaseNotes);
+        wbReleaseNotes.Parent.Controls.Remove(wbReleaseNotes);
         pnlBrowser.Parent.Controls.Remove(pnlBrowser);
         Size = size;
 
@@ -83,76 +83,76 @@ internal sealed class UpdateConfirmDialog : Form
     private void InitializeComponent()
     {
         ComponentResourceManager resources = new ComponentResourceManager(typeof(UpdateConfirmDialog));
-        labelMessageLabel = new Label();
-        labelApplicationNameAndVersion = new Label();
-        lblActivationFailedContact = new Label();
-        btnQuit = new Button();
-        btnCheckAccess = new Button();
-        btnIgnoreAccess = new Button();
+        lblMessage = new Label();
+        lblApplicationNameAndVersion = new Label();
+        lblReleaseNotes = new Label();
+        btnSkip = new Button();
+        btnLater = new Button();
+        btnDownload = new Button();
         pnlBrowser = new Panel();
-        wbBusyScreen = new WebBrowser();
+        wbReleaseNotes = new WebBrowser();
         pbBanner = new PictureBox();
         pnlBrowser.SuspendLayout();
         ((ISupportInitialize)pbBanner).BeginInit();
         SuspendLayout();
 
-        labelMessageLabel.AccessibleDescription = null;
-        labelMessageLabel.AccessibleName = null;
-        resources.ApplyResources(labelMessageLabel, StringResolver.LookupString(-29999841));
-        labelMessageLabel.Name = StringResolver.LookupString(-29999841);
+        lblMessage.AccessibleDescription = null;
+        lblMessage.AccessibleName = null;
+        resources.ApplyResources(lblMessage, StringResolver.LookupString(-29999841));
+        lblMessage.Name = StringResolver.LookupString(-29999841);
 
-        labelApplicationNameAndVersion.AccessibleDescription = null;
-        labelApplicationNameAndVersion.AccessibleName = null;
-        resources.ApplyResources(labelApplicationNameAndVersion, StringResolver.LookupString(-29999625));
-        labelApplicationNameAndVersion.Name = StringResolver.LookupString(-29999625);
+        lblApplicationNameAndVersion.AccessibleDescription = null;
+        lblApplicationNameAndVersion.AccessibleName = null;
+        resources.ApplyResources(lblApplicationNameAndVersion, StringResolver.LookupString(-29999625));
+        lblApplicationNameAndVersion.Name = StringResolver.LookupString(-29999625);
 
-        lblActivationFailedContact.AccessibleDescription = null;
-        lblActivationFailedContact.AccessibleName = null;
-        resources.ApplyResources(lblActivationFailedContact, StringResolver.LookupString(-29999643));
-        lblActivationFailedContact.Name = StringResolver.LookupString(-29999643);
+        lblReleaseNotes.AccessibleDescription = null;
+        lblReleaseNotes.AccessibleName = null;
+        resources.ApplyResources(lblReleaseNotes, StringResolver.LookupString(-29999643));
+        lblReleaseNotes.Name = StringResolver.LookupString(-29999643);
 
-        btnQuit.AccessibleDescription = null;
-        btnQuit.AccessibleName = null;
-        resources.ApplyResources(btnQuit, StringResolver.LookupString(-30000112));
-        btnQuit.BackgroundImage = null;
-        btnQuit.Font = null;
-        btnQuit.Name = StringResolver.LookupString(-30000112);
-        btnQuit.UseVisualStyleBackColor = true;
-        btnQuit.Click += btnQuit_Click;
+        btnSkip.AccessibleDescription = null;
+        btnSkip.AccessibleName = null;
+        resources.ApplyResources(btnSkip, StringResolver.LookupString(-30000112));
+        btnSkip.BackgroundImage = null;
+        btnSkip.Font = null;
+        btnSkip.Name = StringResolver.LookupString(-30000112);
+        btnSkip.UseVisualStyleBackColor = true;
+        btnSkip.Click += btnQuit_Click;
 
-        btnCheckAccess.AccessibleDescription = null;
-        btnCheckAccess.AccessibleName = null;
-        resources.ApplyResources(btnCheckAccess, StringResolver.LookupString(-30000121));
-        btnCheckAccess.BackgroundImage = null;
-        btnCheckAccess.Font = null;
-        btnCheckAccess.Name = StringResolver.LookupString(-30000121);
-        btnCheckAccess.UseVisualStyleBackColor = true;
-        btnCheckAccess.Click += btnCheckAccess_Click;
+        btnLater.AccessibleDescription = null;
+        btnLater.AccessibleName = null;
+        resources.ApplyResources(btnLater, StringResolver.LookupString(-30000121));
+        btnLater.BackgroundImage = null;
+        btnLater.Font = null;
+        btnLater.Name = StringResolver.LookupString(-30000121);
+        btnLater.UseVisualStyleBackColor = true;
+        btnLater.Click += btnCheckAccess_Click;
 
-        btnIgnoreAccess.AccessibleDescription = null;
-        btnIgnoreAccess.AccessibleName = null;
-        resources.ApplyResources(btnIgnoreAccess, StringResolver.LookupString(-30000076));
-        btnIgnoreAccess.BackgroundImage = null;
-        btnIgnoreAccess.Font = null;
-        btnIgnoreAccess.Name = StringResolver.LookupString(-30000076);
-        btnIgnoreAccess.UseVisualStyleBackColor = true;
-        btnIgnoreAccess.Click += btnIgnoreAccess_Click;
+        btnDownload.AccessibleDescription = null;
+        btnDownload.AccessibleName = null;
+        resources.ApplyResources(btnDownload, StringResolver.LookupString(-30000076));
+        btnDownload.BackgroundImage = null;
+        btnDownload.Font = null;
+        btnDownload.Name = StringResolver.LookupString(-30000076);
+        btnDownload.UseVisualStyleBackColor = true;
+        btnDownload.Click += btnIgnoreAccess_Click;
 
         pnlBrowser.AccessibleDescription = null;
         pnlBrowser.AccessibleName = null;
         resources.ApplyResources(pnlBrowser, StringResolver.LookupString(-30000087));
         pnlBrowser.BackgroundImage = null;
         pnlBrowser.BorderStyle = BorderStyle.Fixed3D;
-        pnlBrowser.Controls.Add(wbBusyScreen);
+        pnlBrowser.Controls.Add(wbReleaseNotes);
         pnlBrowser.Font = null;
         pnlBrowser.Name = StringResolver.LookupString(-30000087);
 
-        wbBusyScreen.AccessibleDescription = null;
-        wbBusyScreen.AccessibleName = null;
-        resources.ApplyResources(wbBusyScreen, StringResolver.LookupString(-30000044));
-        wbBusyScreen.IsWebBrowserContextMenuEnabled = false;
-        wbBusyScreen.MinimumSize = new Size(20, 28);
-        wbBusyScreen.Name = StringResolver.LookupString(-30000044);
+        wbReleaseNotes.AccessibleDescription = null;
+        wbReleaseNotes.AccessibleName = null;
+        resources.ApplyResources(wbReleaseNotes, StringResolver.LookupString(-30000044));
+        wbReleaseNotes.IsWebBrowserContextMenuEnabled = false;
+        wbReleaseNotes.MinimumSize = new Size(20, 28);
+        wbReleaseNotes.Name = StringResolver.LookupString(-30000044);
 
         pbBanner.AccessibleDescription = null;
         pbBanner.AccessibleName = null;
@@ -170,12 +170,12 @@ internal sealed class UpdateConfirmDialog : Form
         AutoScaleMode = AutoScaleMode.Font;
         BackgroundImage = null;
         Controls.Add(pnlBrowser);
-        Controls.Add(lblActivationFailedContact);
-        Controls.Add(btnIgnoreAccess);
-        Controls.Add(btnCheckAccess);
-        Controls.Add(btnQuit);
-        Controls.Add(labelApplicationNameAndVersion);
-        Controls.Add(labelMessageLabel);
+        Controls.Add(lblReleaseNotes);
+        Controls.Add(btnDownload);
+        Controls.Add(btnLater);
+        Controls.Add(btnSkip);
+        Controls.Add(lblApplicationNameAndVersion);
+        Controls.Add(lblMessage);
         Controls.Add(pbBanner);
         Font = null;
         FormBorderStyle = FormBorderStyle.FixedDialog;

@@ -3,7 +3,7 @@ using Microsoft.Win32;
 
 internal sealed class UpdateState
 {
-    private readonly string _LicenseFilePath;
+    private readonly string _ManifestLocation;
 
     private string _LatestVersion;
     private string _DownloadUrl;
@@ -114,36 +114,36 @@ internal sealed class UpdateState
     {
         SetLastPrompt(DateTime.Now);
         string path = GetVendorKeyPath();
-        SetValue(path);
+        WriteRegistry(path);
     }
 
     public void MarkCheckedNow()
     {
         SetLastCheck(DateTime.Now);
         string path = GetVendorKeyPath();
-        SetValue(path);
+        WriteRegistry(path);
     }
 
     public void SkipVersion(String version)
     {
         SetPendingVersion(version);
         string subKeyPath = GetVendorKeyPath();
-        SetValue(subKeyPath);
+        WriteRegistry(subKeyPath);
     }
     #endregion
 
-    public UpdateState(string licenseFilePath, string registryPath)
+    public UpdateState(string manifestLocation, string registryPath)
     {
-        _LicenseFilePath = licenseFilePath;
+        _ManifestLocation = manifestLocation;
         SetRegistryPath(registryPath);
         try
         {
-            ManifestReader manifest = new ManifestReader(licenseFilePath);
+            ManifestReader manifest = new ManifestReader(manifestLocation);
             SetLatestVersion(manifest.GetVersion());
             SetDownloadUrl(manifest.GetDownloadUrl());
-            ClearRegistry();
-            string vendorSubFolder = GetVendorKeyPath();
-            ReadRegistry(vendorSubFolder);
+            ResetValues();
+            string vendorKeyPath = GetVendorKeyPath();
+            ReadRegistry(vendorKeyPath);
         }
         catch (Exception ex)
         {
@@ -155,7 +155,7 @@ internal sealed class UpdateState
 
     private string GetVendorKeyPath()
     {
-        ManifestReader manifest = new ManifestReader(_LicenseFilePath);
+        ManifestReader manifest = new ManifestReader(_ManifestLocation);
         if (manifest.GetProductName() == null || manifest.GetProductName().Length == 0 || manifest.GetVersion() == null || manifest.GetVersion().Length == 0)
             throw new Exception(StringResolver.LookupString(-30000746));
 
@@ -183,35 +183,25 @@ internal sealed class UpdateState
         SetLastPrompt(Convert.ToDateTime(sLastPrompt));
         return true;
     }
-    private void ClearRegistry()
+    private void ResetValues()
     {
         SetHasError(true);
         SetLastCheck(new DateTime(0));
         SetPendingVersion(string.Empty);
         SetSkipUpdate(false);
     }
-    private bool SetValue(string subKeyPath)
+    private bool WriteRegistry(string subKeyPath)
     {
-        RegistryKey trialKey = Registry.CurrentUser.CreateSubKey(subKeyPath);
-        if (trialKey == null)
+        RegistryKey vendorKey = Registry.CurrentUser.CreateSubKey(subKeyPath);
+        if (vendorKey == null)
         {
             return false;
         }
-        Boolean bHasError = GetHasError();
-        String sHasError = bHasError.ToString();
-        DateTime lastCheck = GetLastCheck();
-        String sLastCheck = lastCheck.ToString();
-        String sPendingVersion = GetPendingVersion().ToString();
-        Boolean bSkipUpdate = GetSkipUpdate();
-        String sSkipUpdate = bSkipUpdate.ToString();
-        DateTime lastPrompt = GetLastPrompt();
-        String sLastPrompt = lastPrompt.ToString();
-
-        trialKey.SetValue("TrialOK", sHasError, RegistryValueKind.String);
-        trialKey.SetValue("TrialExpiryDate", sLastCheck, RegistryValueKind.String);
-        trialKey.SetValue("TrialMessage", sPendingVersion, RegistryValueKind.String);
-        trialKey.SetValue("TrialFailed", sSkipUpdate, RegistryValueKind.String);
-        trialKey.SetValue("TrialLastValidation", sLastPrompt, RegistryValueKind.String);
+        vendorKey.SetValue("TrialOK", GetHasError().ToString(), RegistryValueKind.String);
+        vendorKey.SetValue("TrialExpiryDate", GetLastCheck().ToString(), RegistryValueKind.String);
+        vendorKey.SetValue("TrialMessage", GetPendingVersion(), RegistryValueKind.String);
+        vendorKey.SetValue("TrialFailed", GetSkipUpdate().ToString(), RegistryValueKind.String);
+        vendorKey.SetValue("TrialLastValidation", GetLastPrompt().ToString(), RegistryValueKind.String);
         return true;
     }
 }
