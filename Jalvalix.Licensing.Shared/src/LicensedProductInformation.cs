@@ -100,7 +100,7 @@ namespace Jalvalix.Licensing.Shared
             {
                 throw new System.ArgumentException("The string was in an invalid format");
             }
-            LicensedProductInformation lpd = new LicensedProductInformation();
+            LicensedProductInformation information = new LicensedProductInformation();
             // The pattern is anchored with ^ and $, so a string that passes CanParse yields a
             // single match.
             MatchCollection matches = regularExpression.Matches(s);
@@ -108,15 +108,15 @@ namespace Jalvalix.Licensing.Shared
             {
                 if (matches[0].Groups.Count == 6)
                 {
-                    lpd.ProductName = matches[0].Groups["Product"].Value;
+                    information.ProductName = matches[0].Groups["Product"].Value;
                     // The Company group of the parsed text is what gets stored as LicenseName.
-                    lpd.LicenseName = matches[0].Groups["Company"].Value;
+                    information.LicenseName = matches[0].Groups["Company"].Value;
                     // The version text goes through LicensedVersionNumber.Parse, which throws on
                     // anything its own CanParse rejects.
-                    lpd.MaxVersion = LicensedVersionNumber.Parse(matches[0].Groups["MaxVer"].Value);
+                    information.MaxVersion = LicensedVersionNumber.Parse(matches[0].Groups["MaxVer"].Value);
                 }
             }
-            return lpd;
+            return information;
         }
 
         /// <summary>

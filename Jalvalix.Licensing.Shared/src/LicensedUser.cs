@@ -12,18 +12,18 @@ namespace Jalvalix.Licensing.Shared
          /// <summary>
          /// This pattern is used only to check e-mail values in setEmail.
          /// </summary>
-         private Regex regularExpression = new Regex(@"^([^;]+(;Email=)([^;]+(;Company=)([^;]+))|([^;]+)|([^;]+))$");
+         private Regex emailExpression = new Regex(@"^([^;]+(;Email=)([^;]+(;Company=)([^;]+))|([^;]+)|([^;]+))$");
 
         /// <summary>
         /// Each field may be empty ([^;]*) but may not contain ";". A match needs all three
         /// labelled fields.
         /// </summary>
-        private static Regex regularExpression1 = new Regex(@"^(?<Name>[^;]*);Email=(?<Email>[^;]*);Company=(?<Company>[^;]*)$");
+        private static Regex nameEmailCompanyExpression = new Regex(@"^(?<Name>[^;]*);Email=(?<Email>[^;]*);Company=(?<Company>[^;]*)$");
         /// <summary>
         /// This pattern matches only when there are exactly two fields. Because no field may
         /// contain ";", it and the three-field pattern can never both match the same string.
         /// </summary>
-        private static Regex regularExpression2 = new Regex(@"^(?<Name>[^;]*);Email=(?<Email>[^;]*)$");
+        private static Regex nameEmailExpression = new Regex(@"^(?<Name>[^;]*);Email=(?<Email>[^;]*)$");
 
 		private string mName;
 		private string mEmail;
@@ -149,7 +149,7 @@ namespace Jalvalix.Licensing.Shared
             {
                 throw new System.ArgumentException("You must specify an email address.");
             }
-            if (!regularExpression.IsMatch(value))
+            if (!emailExpression.IsMatch(value))
             { 
                 throw new System.ArgumentException("The email address " + value + " is not a valid email address.");
             }
@@ -188,8 +188,8 @@ namespace Jalvalix.Licensing.Shared
         {
             // Null returns false so that the regex calls below never see a null string.
             if (value == null) return false;
-            if (regularExpression1.IsMatch(value)) return true;
-            if (regularExpression2.IsMatch(value)) return true;
+            if (nameEmailCompanyExpression.IsMatch(value)) return true;
+            if (nameEmailExpression.IsMatch(value)) return true;
             return false;
         }
 
@@ -211,8 +211,8 @@ namespace Jalvalix.Licensing.Shared
             Match matches = null;
             // At most one of the two patterns matches, so the order of these two checks does not
             // change the result.
-            if (regularExpression2.IsMatch(value)) matches = regularExpression2.Match(value);
-            if (regularExpression1.IsMatch(value)) matches = regularExpression1.Match(value);
+            if (nameEmailExpression.IsMatch(value)) matches = nameEmailExpression.Match(value);
+            if (nameEmailCompanyExpression.IsMatch(value)) matches = nameEmailCompanyExpression.Match(value);
 
             if (matches == null) throw new ArgumentException("The format is incorrect");
             

@@ -59,15 +59,15 @@ namespace Jalvalix.Licensing.Shared
         {
             if (!CanParse(value)) throw new System.ArgumentException("The format was incorrect");
 
-            LicensedVersionNumber vn = new LicensedVersionNumber();
+            LicensedVersionNumber version = new LicensedVersionNumber();
             MatchCollection matches = regex.Matches(value);
             string sMajor = matches[0].Groups["MajorVersion"].Value;
             string sMinor = matches[0].Groups["MinorVersion"].Value;
             // "x" or "*" becomes null, meaning any value for that part. Digit text is read as an
             // unsigned number and then stored as int.
-            vn.MajorVersion = (sMajor != "x" && sMajor != "*") ? (int)uint.Parse(sMajor) : (int?)null;
-            vn.MinorVersion = (sMinor != "x" && sMinor != "*") ? (int)uint.Parse(sMinor) : (int?)null;
-            return vn;
+            version.MajorVersion = (sMajor != "x" && sMajor != "*") ? (int)uint.Parse(sMajor) : (int?)null;
+            version.MinorVersion = (sMinor != "x" && sMinor != "*") ? (int)uint.Parse(sMinor) : (int?)null;
+            return version;
         }
 
         /// <summary>

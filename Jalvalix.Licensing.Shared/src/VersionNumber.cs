@@ -36,9 +36,9 @@ namespace Jalvalix.Licensing.Shared
 		/// <summary>
 		/// Tags may be null; ToString then omits them.
 		/// </summary>
-		internal VersionNumber(int mayor, int minor, int patch, string prerelease, string build)
+		internal VersionNumber(int major, int minor, int patch, string prerelease, string build)
 		{
-			Major = mayor;
+			Major = major;
 			Minor = minor;
 			Patch = patch;
 			Prerelease = prerelease;
