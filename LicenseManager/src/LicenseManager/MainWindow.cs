@@ -20,11 +20,11 @@ namespace LicenseManager
     public partial class MainWindow
     {
         private string _privateKey;
-        private byte[] _suite;
+        private byte[] _applicationSecret;
         private bool _dataChanged;
         private LicenseContainer _currentLicense;
         private bool _closing;
-        private ComboBoxItem _removedMaxVerion;
+        private ComboBoxItem _removedMaxVersion;
         private ComboBoxItem _removedLicenceName;
         private LicensedProductInformation _productInformation;
 
@@ -32,18 +32,18 @@ namespace LicenseManager
         {
             this.InitializeComponent();
 
-            byte[] secret = KeyBlobs.CreateKeyBlob(false);
+            byte[] privateKey = KeyBlobs.CreateKeyBlob(false);
 
-            // The suite is a new random Guid's 16 bytes. It is written to the key file as Base64
-            // on the second line.
-            _suite = Guid.NewGuid().ToByteArray();
+            // The application secret is a new random Guid's 16 bytes. It is written to the key file
+            // as Base64 on the second line.
+            _applicationSecret = Guid.NewGuid().ToByteArray();
 
             //generate the public and private keys
-            ByteHolder publicKeyHolder = new ByteHolder(secret, _suite, false);
-            // The key and the suite are created fresh on every start, so licences generated before
-            // a key file is opened or saved use values that exist only in memory. File > Save
-            // writes both so they can be reopened.
-            _privateKey = Convert.ToBase64String(publicKeyHolder.Content);
+            ByteHolder privateKeyHolder = new ByteHolder(privateKey, _applicationSecret, false);
+            // The key and the application secret are created fresh on every start, so licences
+            // generated before a key file is opened or saved use values that exist only in memory.
+            // File > Save writes both so they can be reopened.
+            _privateKey = Convert.ToBase64String(privateKeyHolder.Content);
 
         }
 
@@ -75,9 +75,9 @@ namespace LicenseManager
         /// Generate a license based on user options and create 
         /// a human readable format.
         /// </summary>
-        private void RibbonButton_Click(object sender, RoutedEventArgs e)
+        private void GenerateLicenceButton_Click(object sender, RoutedEventArgs e)
         {
-            bool success = PopulateLicence();
+            PopulateLicence();
         }
 
         private bool PopulateLicence()
@@ -105,16 +105,16 @@ namespace LicenseManager
             bool isValid = true;
             // Collects one line per failed check so all problems are shown in a single message
             // box.
-            string section = string.Empty;
+            string errors = string.Empty;
             if (!LicensedVersionNumber.CanParse(VersionBox.Text))
             {
                 isValid = false;
-                section += "Invalid Licensed Version Number\n";
+                errors += "Invalid Licensed Version Number\n";
             }
             if (string.IsNullOrWhiteSpace(LicenseNameBox.Text))
             {
                 isValid = false;
-                section += "Invalid Licence Name\n";
+                errors += "Invalid Licence Name\n";
             }
 
             LicensedUser licensedTo = null;
@@ -132,7 +132,7 @@ namespace LicenseManager
                 catch
                 {
                     isValid = false;
-                    section += "Invalid Licensed User. An e-mail address must be defined, and the name cannot be blank";
+                    errors += "Invalid Licensed User. An e-mail address must be defined, and the name cannot be blank";
                 }
             }
 
@@ -146,12 +146,12 @@ namespace LicenseManager
                 {
                     // A Live licence has no licensee or expiry, so those panels are hidden. A Test
                     // licence passes the optional user and the date, which may be null.
-                    if (GuidTab.IsSelected)
+                    if (LiveTab.IsSelected)
                     {
                         // new Guid throws on text that is not a Guid. The catch below reports that
                         // as a failed creation.
                         _currentLicense = LicenseGenerator.CreateLicense(null,
-                            new ByteHolder(_privateKey), _suite,
+                            new ByteHolder(_privateKey), _applicationSecret,
                             GetProductInformation(), new Guid(GuidBox.Text));
                         ValidUntilPanel.Visibility = Visibility.Hidden;
                         LicenseePanel.Visibility = Visibility.Hidden;
@@ -159,8 +159,8 @@ namespace LicenseManager
                     else
                     {
                         _currentLicense = LicenseGenerator.CreateLicense(null,
-                            new ByteHolder(_privateKey), _suite,
-                            GetProductInformation(), new Guid(ProductIdBox.Text), licensedTo, ExpiryDatePicker.SelectedDate);
+                            new ByteHolder(_privateKey), _applicationSecret,
+                            GetProductInformation(), new Guid(TestSerialBox.Text), licensedTo, ExpiryDatePicker.SelectedDate);
                         ValidUntilPanel.Visibility = Visibility.Visible;
                         LicenseePanel.Visibility = Visibility.Visible;
                     }
@@ -197,7 +197,7 @@ namespace LicenseManager
             }
             else
             {
-                MessageBox.Show(section);
+                MessageBox.Show(errors);
             }
             return isValid;
         }
@@ -223,7 +223,7 @@ namespace LicenseManager
             SetProductInformation(new LicensedProductInformation());
         }
 
-        private void TestPopulate_Click(object sender, RoutedEventArgs e)
+        private void NewSerialButton_Click(object sender, RoutedEventArgs e)
         {
             // Both "New" buttons share this handler. Only the Live tab's button is named, so any
             // other sender fills the Test tab's serial.
@@ -233,7 +233,7 @@ namespace LicenseManager
             }
             else
             {
-                ProductIdBox.Text = Guid.NewGuid().ToString();
+                TestSerialBox.Text = Guid.NewGuid().ToString();
             }
         }
 
@@ -281,7 +281,7 @@ namespace LicenseManager
                 Stream stream = dlg.OpenFile();
                 TextWriter writer = new StreamWriter(stream);
                 writer.WriteLine(GetProductInformation().ToString());
-                writer.WriteLine(Convert.ToBase64String(_suite));
+                writer.WriteLine(Convert.ToBase64String(_applicationSecret));
                 writer.WriteLine(_privateKey);
                 foreach (ComboBoxItem item in LicenseNameBox.Items.Cast<ComboBoxItem>().OrderBy(e1 => e1.Content))
                 {
@@ -350,14 +350,14 @@ namespace LicenseManager
                 Stream stream = dlg.OpenFile();
                 TextReader reader = new StreamReader(stream);
 
-                // A product line or suite line that is missing or cannot be read is reported, and
-                // nothing is loaded. A file shorter than five lines otherwise leaves the remaining
-                // reads null. The name and version lists check for that.
+                // A product line or application secret line that is missing or cannot be read is
+                // reported, and nothing is loaded. A file shorter than five lines otherwise leaves
+                // the remaining reads null. The name and version lists check for that.
                 LicensedProductInformation info;
                 try
                 {
                     info = LicensedProductInformation.Parse(reader.ReadLine());
-                    _suite = Convert.FromBase64String(reader.ReadLine());
+                    _applicationSecret = Convert.FromBase64String(reader.ReadLine());
                 }
                 catch (Exception)
                 {
@@ -426,17 +426,17 @@ namespace LicenseManager
             }
         }
 
-        private void AddValueToComboBox(ComboBox e)
+        private void AddValueToComboBox(ComboBox comboBox)
         {
             // Adds the typed text only if no item already has the same content, then selects the
             // new item and marks the data as changed.
-            if (!e.Items.Cast<ComboBoxItem>().Any(item => item.Content.ToString() == e.Text))
+            if (!comboBox.Items.Cast<ComboBoxItem>().Any(item => item.Content.ToString() == comboBox.Text))
             {
                 _dataChanged = true;
-                ComboBoxItem cbi = new ComboBoxItem();
-                cbi.Content = e.Text;
-                e.Items.Add(cbi);
-                e.SelectedItem = cbi;
+                ComboBoxItem newItem = new ComboBoxItem();
+                newItem.Content = comboBox.Text;
+                comboBox.Items.Add(newItem);
+                comboBox.SelectedItem = newItem;
             }
         }
 
@@ -457,7 +457,7 @@ namespace LicenseManager
             }
         }
 
-        private void LicenceMinVer_Validate(object sender, RoutedEventArgs e)
+        private void LicenceMaxVer_Validate(object sender, RoutedEventArgs e)
         {
             bool validEntry = LicensedVersionNumber.CanParse(VersionBox.Text);
             bool isTextEmpty = string.IsNullOrEmpty(VersionBox.Text);
@@ -473,15 +473,15 @@ namespace LicenseManager
             }
             else if (!isTextEmpty && !alreadyExists)
             {
-                VersionBox.SelectedItem = _removedMaxVerion;
+                VersionBox.SelectedItem = _removedMaxVersion;
             }
         }
 
-        private void LicenceMinVer_OnKeyUp(object sender, KeyEventArgs e)
+        private void LicenceMaxVer_OnKeyUp(object sender, KeyEventArgs e)
         {
             bool validEntry = LicensedVersionNumber.CanParse(VersionBox.Text);
 
-            if (validEntry && (e.Key == Key.Return || (e.Key == Key.Return)))
+            if (validEntry && e.Key == Key.Return)
             {
                 VersionBox.Text = LicensedVersionNumber.Parse(VersionBox.Text).ToString();
 
@@ -490,15 +490,15 @@ namespace LicenseManager
             }
         }
 
-        private void LicenceMinVer_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void LicenceMaxVer_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (e.RemovedItems.Count > 0)
             {
-                _removedMaxVerion = (ComboBoxItem)e.RemovedItems[0];
+                _removedMaxVersion = (ComboBoxItem)e.RemovedItems[0];
             }
         }
 
-        private void helpButton_Click(object sender, RoutedEventArgs e)
+        private void LicenseMenuButton_Click(object sender, RoutedEventArgs e)
         {
             LicensePopup popup = new LicensePopup();
             popup.Owner = Window.GetWindow(this);
