@@ -94,21 +94,21 @@ namespace LicenseManager
         {
             if (licenseGrid.SelectedItem != null)
             {
-                IssuedLicense le = (IssuedLicense)licenseGrid.SelectedItem;
+                IssuedLicense license = (IssuedLicense)licenseGrid.SelectedItem;
 
-                SaveFileDialog saveFileDialog1 = new Microsoft.Win32.SaveFileDialog();
-                saveFileDialog1.OverwritePrompt = true;
-                saveFileDialog1.Filter = LicenseSupport.ValidationKeyName;
+                SaveFileDialog dialog = new Microsoft.Win32.SaveFileDialog();
+                dialog.OverwritePrompt = true;
+                dialog.Filter = LicenseSupport.ValidationKeyName;
 
-                if (saveFileDialog1.ShowDialog() == true)
+                if (dialog.ShowDialog() == true)
                 {
-                    Stream s = saveFileDialog1.OpenFile();
+                    Stream stream = dialog.OpenFile();
 
-                    TextWriter tw = new StreamWriter(s);
-                    tw.Write(le.LicenseString);
-                    tw.Flush();
+                    TextWriter writer = new StreamWriter(stream);
+                    writer.Write(license.LicenseString);
+                    writer.Flush();
                     // Closing the writer also closes the stream returned by OpenFile.
-                    tw.Close();
+                    writer.Close();
                 }
             }
         }
@@ -145,7 +145,7 @@ namespace LicenseManager
 
         private void licenseGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            bool selected = !(licenseGrid.SelectedItem == null);
+            bool selected = licenseGrid.SelectedItem != null;
             deleteButton.IsEnabled = selected;
             exportButton.IsEnabled = selected;
             copyButton.IsEnabled = selected;
@@ -156,14 +156,14 @@ namespace LicenseManager
         {
             if (licenseGrid.SelectedItem != null)
             {
-                IssuedLicense le = (IssuedLicense)licenseGrid.SelectedItem;
+                IssuedLicense license = (IssuedLicense)licenseGrid.SelectedItem;
 
                 var result = MessageBox.Show("Are you sure you wish to delete the license?", "Delete License", MessageBoxButton.OKCancel);
 
                 if (result == MessageBoxResult.OK)
                 {
                     // Saving raises Saved, whose handler refreshes the view so the row disappears.
-                    le.Deleted = true;
+                    license.Deleted = true;
                     LicenseSupport.GetLicensingRepository().SaveChanges();
                 }
             }
@@ -173,12 +173,12 @@ namespace LicenseManager
         {
             if (licenseGrid.SelectedItem != null)
             {
-                IssuedLicense le = (IssuedLicense)licenseGrid.SelectedItem;
+                IssuedLicense license = (IssuedLicense)licenseGrid.SelectedItem;
 
                 // The text is ten '=' characters, a line break, the licence, a line break and ten
                 // '=' again.
                 Clipboard.SetText(String.Empty.PadRight(10, '=') + @"
-" + le.LicenseString + @"
+" + license.LicenseString + @"
 " + String.Empty.PadRight(10, '='));
             }
         }
@@ -187,12 +187,12 @@ namespace LicenseManager
         {
             if (licenseGrid.SelectedItem != null)
             {
-                IssuedLicense le = (IssuedLicense)licenseGrid.SelectedItem;
-                OnLicense(le);
+                IssuedLicense license = (IssuedLicense)licenseGrid.SelectedItem;
+                OnLicenseChanged(license);
             }
         }
 
-        private void OnLicense(IssuedLicense license)
+        private void OnLicenseChanged(IssuedLicense license)
         {
             if (licenseChanged != null)
             {

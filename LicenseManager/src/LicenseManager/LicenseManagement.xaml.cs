@@ -19,8 +19,8 @@ namespace LicenseManager
         public LicenseManagement()
         {
             InitializeComponent();
-            listingPanel.AddLicenseChanged(licenseListing_License);
-            createPanel.AddLicenseChangedHandler(HeartBeat_License);
+            listingPanel.AddLicenseChanged(listingPanel_LicenseChanged);
+            createPanel.AddLicenseChangedHandler(createPanel_LicenseChanged);
         }
 
         public void Reset()
@@ -52,18 +52,17 @@ namespace LicenseManager
         {
             // The product is set on both panels before PopulateSelectors and BindListing, which
             // read it. It is null when the selection is cleared.
-            Product pr = (Product)productComboBox.SelectedItem;
-            createPanel.SetProduct(pr);
+            Product product = (Product)productComboBox.SelectedItem;
+            createPanel.SetProduct(product);
             createPanel.SetIssuedLicense(null);
-            listingPanel.SetProduct(pr);
+            listingPanel.SetProduct(product);
             createPanel.PopulateSelectors();
             listingPanel.BindListing();
         }
 
-        private void HeartBeat_License(object sender, EventArgs e) { listingPanel.LoadIssuedLicenses(); }
-        private void HeartBeat_License2(object sender, EventArgs e) { listingPanel.LoadIssuedLicenses(); }
+        private void createPanel_LicenseChanged(object sender, EventArgs e) { listingPanel.LoadIssuedLicenses(); }
 
-        private void licenseListing_License(object sender, LicenseIssuedEventArgs e)
+        private void listingPanel_LicenseChanged(object sender, LicenseIssuedEventArgs e)
         {
             createPanel.LoadIssuedLicense(e.License);
         }

@@ -18,7 +18,7 @@ namespace LicenseManager
     public sealed partial class MainScreen
     {
         private SessionTimer _autoUpdater;
-        private int _emailRequestCount = 0;
+        private int _licensePopupCount = 0;
 
         /// <summary>
         /// Constructor that instantiates the main screen.
@@ -83,10 +83,6 @@ namespace LicenseManager
 
             licenseWorker.RunWorkerCompleted += Completed;
 
-// ReSharper disable UnusedVariable
-            var whatIsGoingToHappen = new LicensedProductInformation();
-// ReSharper restore UnusedVariable
-
             licenseWorker.RunWorkerAsync();
         }
 
@@ -113,12 +109,12 @@ namespace LicenseManager
                     this.ExpiryText.Text = StringResolver.LookupString(-30005766);
                     this.MaxVersionText.Text = string.Empty;
 
-                    // The counter stops an endless loop. EmailRequest re-runs the check, and a
+                    // The counter stops an endless loop. ShowLicensePopup re-runs the check, and a
                     // licence that is still invalid would open the dialog again. So the automatic
                     // prompt fires only on the first failed check. The menu item can still open it
                     // any time.
-                    if (_emailRequestCount == 0)
-                        EmailRequest();
+                    if (_licensePopupCount == 0)
+                        ShowLicensePopup();
                 }
                 else
                 {
@@ -193,7 +189,7 @@ namespace LicenseManager
         /// </summary>
         /// <param name="sender">Sender.</param>
         /// <param name="e">Event.</param>
-        private void ShowLicenseChecker(object sender, RoutedEventArgs e)
+        private void Contact_Click(object sender, RoutedEventArgs e)
         {
             Process.Start(StringResolver.LookupString(-30006204));
         }
@@ -205,14 +201,14 @@ namespace LicenseManager
         /// <param name="e">Event.</param>
         private void ReCheck_Click(object sender, RoutedEventArgs e)
         {
-            EmailRequest();
+            ShowLicensePopup();
         }
 
-        private void EmailRequest()
+        private void ShowLicensePopup()
         {
             // Increment before the modal dialog, so the re-check started below already sees a
             // non-zero count.
-            _emailRequestCount++;
+            _licensePopupCount++;
 
             LicensePopup popup = new LicensePopup();
             popup.Owner = Window.GetWindow(this);
