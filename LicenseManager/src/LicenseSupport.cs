@@ -12,20 +12,20 @@ internal sealed class LicenseSupport
     internal static readonly string LicenseFileName = StringResolver.LookupString(-30006837);
     internal static readonly string PublicKeyName = StringResolver.LookupString(-30007280);
     internal static readonly string ValidationKeyName = StringResolver.LookupString(-30007259);
-    private static ILicensingRepository s_conn = null;
+    private static ILicensingRepository s_repository = null;
 
     internal static ILicensingRepository GetLicensingRepository()
     {
-        if (s_conn == null)
+        if (s_repository == null)
         {
-            s_conn = new SqlCeRepository();
+            s_repository = new SqlCeRepository();
         }
-        return s_conn;
+        return s_repository;
     }
 
     internal static void SetLicensingRepository(ILicensingRepository suppliedRepository)
     {
-        s_conn = suppliedRepository;
+        s_repository = suppliedRepository;
     }
 
 
@@ -48,17 +48,17 @@ internal sealed class LicenseSupport
 
     internal static void CleanTextInput(object sender, TextChangedEventArgs e)
     {
-        TextBox textBox1 = (TextBox)e.OriginalSource;
+        TextBox textBox = (TextBox)e.OriginalSource;
 
         //Removes %20 from the value becoming passed into the textbox control.
-        if (textBox1.Text.Contains("%20"))
+        if (textBox.Text.Contains("%20"))
         {
-            string replacePart1 = textBox1.Text.Substring(0, textBox1.CaretIndex).Replace("%20", string.Empty);
-            string replacePart2 = textBox1.Text.Substring(textBox1.CaretIndex).Replace("%20", string.Empty);
+            string beforeCaret = textBox.Text.Substring(0, textBox.CaretIndex).Replace("%20", string.Empty);
+            string afterCaret = textBox.Text.Substring(textBox.CaretIndex).Replace("%20", string.Empty);
 
-            textBox1.Text = replacePart1 + replacePart2;
+            textBox.Text = beforeCaret + afterCaret;
 
-            textBox1.CaretIndex = replacePart1.Length;
+            textBox.CaretIndex = beforeCaret.Length;
         }
 
         e.Handled = true;

@@ -9,7 +9,7 @@ namespace LicenseManager
     public partial class Blacklist : UserControl
     {
         #region Object Properties
-        ObservableCollection<IssuedLicense> activity = new ObservableCollection<IssuedLicense>();
+        ObservableCollection<IssuedLicense> blacklistedLicenses = new ObservableCollection<IssuedLicense>();
         #endregion
 
         #region Constructor
@@ -21,10 +21,10 @@ namespace LicenseManager
         }
         #endregion
 
-        #region Second Methods
+        #region Methods
         private void SetupListData()
         {
-            LicenseList.ItemsSource = activity;
+            LicenseList.ItemsSource = blacklistedLicenses;
         }
         #endregion
 

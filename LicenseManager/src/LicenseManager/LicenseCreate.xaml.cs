@@ -29,9 +29,9 @@ namespace LicenseManager
             return this._product;
         }
 
-        public void SetProduct(Product product1)
+        public void SetProduct(Product product)
         {
-            this._product = product1;
+            this._product = product;
         }
 
         public IssuedLicense GetIssuedLicense()
@@ -52,7 +52,7 @@ namespace LicenseManager
         {
             if (GetIssuedLicense() == null)
             {
-                CreateLicense();
+                StartNewLicense();
             }
             var editions = new ObservableCollection<LicensableEdition>();
             var versions = new ObservableCollection<LicensableVersion>();
@@ -90,8 +90,8 @@ namespace LicenseManager
         private void UpdateUserDetails()
         {
             this.EmailTextBox.Text = this.GetIssuedLicense().Email ?? string.Empty;
-            this.CompanyTextBox.Text = this.GetIssuedLicense().Company ?? string.Empty; ;
-            this.NameTextBox.Text = this.GetIssuedLicense().Name ?? string.Empty; ;
+            this.CompanyTextBox.Text = this.GetIssuedLicense().Company ?? string.Empty;
+            this.NameTextBox.Text = this.GetIssuedLicense().Name ?? string.Empty;
 
             this.ExpiryCalendar.SelectedDate = this.GetIssuedLicense().ValidUntil;
             // Setting IsChecked raises Checked or Unchecked, which enables or disables the date
@@ -173,7 +173,7 @@ namespace LicenseManager
                     useStrongCheck = editionValidator.IsEdition("PRO X","PRO DLL");
                 }
 
-                ByteHolder secretKey =
+                ByteHolder privateKey =
                     new ByteHolder(useStrongCheck
                                                ? this.GetProduct().StrongPrivateKey
                                                : this.GetProduct().WeakPrivateKey);
@@ -187,7 +187,7 @@ namespace LicenseManager
                 productInformation.UseStrongAlgorithm = this.GetProduct().StrongAlgorithm;
                 LicenseContainer container =
                               LicenseGenerator.CreateLicense(null,
-                                                             secretKey,
+                                                             privateKey,
                                                              Convert.FromBase64String(
                                                                           this.GetProduct().ApplicationSecret),
                                                              productInformation,
@@ -202,7 +202,7 @@ namespace LicenseManager
                 // SaveChanges persists them together.
                 this.GetProduct().AddIssuedLicense(this.GetIssuedLicense());
 
-                    LicenseSupport.GetLicensingRepository().SaveChanges();
+                LicenseSupport.GetLicensingRepository().SaveChanges();
 
                 if (this.CopyAfterCreateCheckBox.IsChecked.HasValue)
                 {
@@ -217,13 +217,13 @@ namespace LicenseManager
                 // After saving, a fresh licence replaces the form state, so the next click cannot
                 // overwrite the saved one. Its null ValidUntil unchecks Expires, and its empty
                 // edition and version clear both combos.
-                CreateLicense();
+                StartNewLicense();
                 UpdateUserDetails();
 
 
 
                 // Tells listeners a licence was saved.
-                UpdateExistingLicenseDisplay();
+                OnLicenseChanged();
             }
             catch (Exception ex)
             {
@@ -235,7 +235,7 @@ namespace LicenseManager
         /// The new licence is not attached to any product until issued. Both timestamps use local
         /// time.
         /// </summary>
-        private void CreateLicense()
+        private void StartNewLicense()
         {
             this.SetIssuedLicense(new IssuedLicense {Deleted = false, 
                                                     CreationDate = DateTime.Now, 
@@ -311,7 +311,7 @@ namespace LicenseManager
             _licenseChanged -= handler;
         }
 
-        private void UpdateExistingLicenseDisplay()
+        private void OnLicenseChanged()
         {
             if (_licenseChanged != null)
             {

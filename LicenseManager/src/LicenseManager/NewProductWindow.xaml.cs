@@ -130,17 +130,15 @@ namespace LicenseManager
 
             // The secret is created once and reused on every later save, so all keys are stored
             // with the same bytes. A Guid gives 16 bytes, which become 24 Base64 characters.
-            Guid appSecret;
-            byte[] appSecretArray;
+            byte[] applicationSecret;
             if (string.IsNullOrWhiteSpace(EditedProduct.ApplicationSecret))
             {
-                appSecret = Guid.NewGuid();
-                appSecretArray = appSecret.ToByteArray();
-                EditedProduct.ApplicationSecret = Convert.ToBase64String(appSecretArray);
+                applicationSecret = Guid.NewGuid().ToByteArray();
+                EditedProduct.ApplicationSecret = Convert.ToBase64String(applicationSecret);
             }
             else
             {
-                appSecretArray = Convert.FromBase64String(EditedProduct.ApplicationSecret);
+                applicationSecret = Convert.FromBase64String(EditedProduct.ApplicationSecret);
             }
 
 
@@ -153,7 +151,7 @@ namespace LicenseManager
                 {
                     byte[] privateKey = KeyBlobs.CreateKeyBlob(true);
                     byte[] publicKey = KeyBlobs.ConvertKeyBlob(privateKey, true);
-                    var strongKeyHolder = new ByteHolder(privateKey, appSecretArray, true);
+                    var strongKeyHolder = new ByteHolder(privateKey, applicationSecret, true);
                     
                     EditedProduct.StrongPrivateKey = Convert.ToBase64String(strongKeyHolder.Content);
                     EditedProduct.StrongPublicKey = Convert.ToBase64String(publicKey);
@@ -171,7 +169,7 @@ namespace LicenseManager
             {
                 byte[] privateKey = KeyBlobs.CreateKeyBlob(false);
                 byte[] publicKey = KeyBlobs.ConvertKeyBlob(privateKey, false);
-                var weakKeyHolder = new ByteHolder(privateKey, appSecretArray, false);
+                var weakKeyHolder = new ByteHolder(privateKey, applicationSecret, false);
 
                 EditedProduct.WeakPrivateKey = Convert.ToBase64String(weakKeyHolder.Content);
                 EditedProduct.WeakPublicKey = Convert.ToBase64String(publicKey);

@@ -16,7 +16,7 @@ namespace LicenseManager
     {
         private CollectionView _collection;
         private ObservableCollection<Product> _observableCollection;
-        private CollectionViewSource _cvs;
+        private CollectionViewSource _viewSource;
 
         public Productlist()
         {
@@ -44,25 +44,25 @@ namespace LicenseManager
             var query = LicenseSupport.GetLicensingRepository().Find<Product>(p => !p.Deleted);
             _observableCollection = LicenseSupport.GetLicensingRepository().GetLocalObservable<Product>();
             _collection = new CollectionView(_observableCollection);
-            // A refresh after each save hides products just marked Deleted. The lambda reads _cvs
-            // when it runs, so no save may fire before _cvs is assigned below.
-            LicenseSupport.GetLicensingRepository().Saved += (a, b) => _cvs.View.Refresh();
+            // A refresh after each save hides products just marked Deleted. The lambda reads
+            // _viewSource when it runs, so no save may fire before _viewSource is assigned below.
+            LicenseSupport.GetLicensingRepository().Saved += (a, b) => _viewSource.View.Refresh();
             foreach (var p in query)
             {
                 _observableCollection.Add(p);
             }
             _collection.Filter = f => !((Product) f).Deleted;
 
-            _cvs = new CollectionViewSource();
-            _cvs.Source = _observableCollection;
-            _cvs.Filter += CVSProducts_Filter;
-            ProductsListBox.ItemsSource = _cvs.View;
+            _viewSource = new CollectionViewSource();
+            _viewSource.Source = _observableCollection;
+            _viewSource.Filter += ProductsView_Filter;
+            ProductsListBox.ItemsSource = _viewSource.View;
         }
 
         /// <summary>
         /// Deleted products stay in the collection and are only hidden from view.
         /// </summary>
-        private void CVSProducts_Filter(object sender, FilterEventArgs e)
+        private void ProductsView_Filter(object sender, FilterEventArgs e)
         {
             var product = (Product) e.Item;
             e.Accepted = !product.Deleted;

@@ -8,7 +8,7 @@ using Jalvalix.Licensing.Domain;
 namespace LicenseManager.ResourceDictionaries
 {
     /// <summary>
-    /// Interaction logic for ListboxStyles.xaml
+    /// Interaction logic for ListBoxStyles.xaml
     /// </summary>
     internal partial class ListBoxStyles : ResourceDictionary
     {

@@ -67,9 +67,9 @@ namespace LicenseManager.Windows
         /// </summary>
         private void CheckBoxChecked(object sender, RoutedEventArgs e)
         {
-            var chksender = sender as CheckBox;
-            if (chksender != null && chksender.IsChecked != null)
-                LicenseManager.Properties.Settings.Default.EnableTips = !chksender.IsChecked.Value;
+            var checkBox = sender as CheckBox;
+            if (checkBox != null && checkBox.IsChecked != null)
+                LicenseManager.Properties.Settings.Default.EnableTips = !checkBox.IsChecked.Value;
             LicenseManager.Properties.Settings.Default.Save();
         }
 
