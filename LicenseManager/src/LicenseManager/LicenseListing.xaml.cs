@@ -70,7 +70,7 @@ namespace LicenseManager
 
                 src = new CollectionViewSource();
                 src.Source = _items;
-                src.Filter += new FilterEventHandler(src_Filter);
+                src.Filter += src_Filter;
                 // The grid is bound to the filtered view rather than _items, so deleted licences
                 // stay hidden.
                 licenseGrid.ItemsSource = src.View;
