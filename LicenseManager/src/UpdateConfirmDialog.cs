@@ -7,8 +7,8 @@ internal sealed class UpdateConfirmDialog : Form
 {
     private IContainer components;
     private PictureBox pbBanner;
-    private Label lblMessage;
-    private Label lblApplicationNameAndVersion;
+    private Label labelMessageLabel;
+    private Label labelApplicationNameAndVersion;
     private Label lblReleaseNotes;
     private Button btnSkip;
     private Button btnLater;
@@ -32,9 +32,9 @@ internal sealed class UpdateConfirmDialog : Form
 
         m_Release = release;
 
-        lblMessage.Text = lblMessage.Text.Replace(@"{APPLICATION}", release.ProductName);
-        lblApplicationNameAndVersion.Text = lblApplicationNameAndVersion.Text.Replace(@"{APPLICATION}", release.ProductName + @" - " + release.VersionText);
-        lblApplicationNameAndVersion.Text = lblApplicationNameAndVersion.Text.Replace(@"{ExpiryDate}", release.Edition);
+        labelMessageLabel.Text = labelMessageLabel.Text.Replace(@"{APPLICATION}", release.ProductName);
+        labelApplicationNameAndVersion.Text = labelApplicationNameAndVersion.Text.Replace(@"{APPLICATION}", release.ProductName + @" - " + release.VersionText);
+        labelApplicationNameAndVersion.Text = labelApplicationNameAndVersion.Text.Replace(@"{ExpiryDate}", release.Edition);
 
         if (release.ReleaseNotesUrl != null)
         {
@@ -83,8 +83,8 @@ internal sealed class UpdateConfirmDialog : Form
     private void InitializeComponent()
     {
         ComponentResourceManager resources = new ComponentResourceManager(typeof(UpdateConfirmDialog));
-        lblMessage = new Label();
-        lblApplicationNameAndVersion = new Label();
+        labelMessageLabel = new Label();
+        labelApplicationNameAndVersion = new Label();
         lblReleaseNotes = new Label();
         btnSkip = new Button();
         btnLater = new Button();
@@ -96,15 +96,15 @@ internal sealed class UpdateConfirmDialog : Form
         ((ISupportInitialize)pbBanner).BeginInit();
         SuspendLayout();
 
-        lblMessage.AccessibleDescription = null;
-        lblMessage.AccessibleName = null;
-        resources.ApplyResources(lblMessage, StringResolver.LookupString(-29999841));
-        lblMessage.Name = StringResolver.LookupString(-29999841);
+        labelMessageLabel.AccessibleDescription = null;
+        labelMessageLabel.AccessibleName = null;
+        resources.ApplyResources(labelMessageLabel, StringResolver.LookupString(-29999841));
+        labelMessageLabel.Name = StringResolver.LookupString(-29999841);
 
-        lblApplicationNameAndVersion.AccessibleDescription = null;
-        lblApplicationNameAndVersion.AccessibleName = null;
-        resources.ApplyResources(lblApplicationNameAndVersion, StringResolver.LookupString(-29999625));
-        lblApplicationNameAndVersion.Name = StringResolver.LookupString(-29999625);
+        labelApplicationNameAndVersion.AccessibleDescription = null;
+        labelApplicationNameAndVersion.AccessibleName = null;
+        resources.ApplyResources(labelApplicationNameAndVersion, StringResolver.LookupString(-29999625));
+        labelApplicationNameAndVersion.Name = StringResolver.LookupString(-29999625);
 
         lblReleaseNotes.AccessibleDescription = null;
         lblReleaseNotes.AccessibleName = null;
@@ -174,8 +174,8 @@ internal sealed class UpdateConfirmDialog : Form
         Controls.Add(btnDownload);
         Controls.Add(btnLater);
         Controls.Add(btnSkip);
-        Controls.Add(lblApplicationNameAndVersion);
-        Controls.Add(lblMessage);
+        Controls.Add(labelApplicationNameAndVersion);
+        Controls.Add(labelMessageLabel);
         Controls.Add(pbBanner);
         Font = null;
         FormBorderStyle = FormBorderStyle.FixedDialog;
